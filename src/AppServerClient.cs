@@ -1,0 +1,645 @@
+using KactusDiscovery;
+using System;
+using System.Runtime.InteropServices;
+using DataAccess.ServiceReference;
+using System.ServiceModel;
+
+namespace DataAccess
+{
+    /// <summary>
+    /// COM clients create this class by ProgId and reach it through its automatic dual interface,
+    /// which also exposes the public methods that IAppServerClient does not declare.
+    /// </summary>
+    [ComVisible(true), ClassInterfaceAttribute(ClassInterfaceType.AutoDual), ProgId("KNmRcpauBD.KNmRcpau")]
+    [Guid("ACE6986B-046A-4A79-8820-0EAEA85CE23F")]
+    public class AppServerClient : IAppServerClient, Midas.IAppServer, IDisposable
+    {
+        /// <summary>
+        /// Channel proxy to the remote server. It stays null until Set_Appserver runs, so any
+        /// server call made before that fails and reaches the catch-all branch as a COMException.
+        /// </summary>
+        private IAppServerService com = null;
+        /// <summary>
+        /// Text sent to COM callers in place of the transport message when a timeout, and in some
+        /// methods a communication failure, is not retried.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        /// <summary>
+        /// The last login input and its results. They are kept so that InicializaServer can log in
+        /// again with the same data after a reconnect.
+        /// </summary>
+        object g_data_in;
+        object g_data_out;
+        string g_Txterror;
+
+        /// <summary>
+        /// Kept from the last Set_Appserver call so that a reconnect opens a channel with the same
+        /// settings.
+        /// </summary>
+        string g_valueA;
+        string g_valueB;
+
+        public AppServerClient()
+        {
+
+        }
+
+        /// <summary>
+        /// Rebuilds the channel and repeats the login after a connection loss or timeout. It needs
+        /// both Set_Appserver and ProgramLogin to have been called before. A login result of 1
+        /// becomes a COMException carrying the server's error text. A second transport failure
+        /// during the login makes ProgramLogin return 0 and is not reported here.
+        /// </summary>
+        private void InicializaServer()
+        {
+            Set_Appserver(g_valueA, g_valueB);
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            {
+                throw new COMException(g_Txterror);
+            }
+        }
+
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            g_valueA = valueA;
+            g_valueB = valueB;
+
+            // Replaces the channel without closing the previous one.
+            com = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(valueA, valueB)).Channel;
+
+        }
+
+
+        void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        #region "Implementa Interface IAppserver"
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion ApplyUpdates del BDE.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount,
+            ref object OwnerData)
+        {
+            object valor;
+            try
+            {
+                // Delta llega como Object de COM, se manda como Object[] obtenido de CDS
+                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (valor == null)
+                    return DBNull.Value;
+                else
+                    return valor;
+            }
+            catch (FaultException e)
+            {
+                // Server-side faults are passed on with their message only and are never retried.
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                // The retry runs inside the catch block. If the reconnect or the second call
+                // fails, that exception leaves the method as it is, without being wrapped in a
+                // COMException.
+                InicializaServer();
+                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (valor == null)
+                    return DBNull.Value;
+                else
+                    return valor;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (valor == null)
+                    return DBNull.Value;
+                else
+                    return valor;
+            }
+            catch (Exception e)
+            {
+                // The exception type name is put in front of the message so that COM callers can
+                // tell transport and runtime failures apart. There is no separator, for example
+                // "System.InvalidCastExceptionSpecified cast...".
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion GetRecords del BDE.
+        /// </summary>
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options,
+                            string CommandText, ref object Params, ref object OwnerData)
+        {
+            // A COM caller may pass a null string. It is sent as empty text instead of null.
+            if (CommandText == null)
+                CommandText = "";
+            // Si el Params es un DBNull, enviamos vacio como objeto.
+            if (Params is System.DBNull)
+                Params = "";
+            // En el caso que el Params no sea un arreglo de objetos, lo metemos como Object[]
+            object[] p_Params;
+            // A DBNull was already replaced by "" above, so the DBNull test is always true at this
+            // point. Any value that is not an array is wrapped as a single element, for example 5
+            // is sent as {5}.
+            if (Params is Object[] && !(Params is System.DBNull))
+                p_Params = (object[])Params;
+            else
+            {
+                p_Params = new object[1];
+                p_Params[0] = Params;
+            }
+            object valor;
+
+            try
+            {
+                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
+                Params = "";
+                return valor;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
+                Params = "";
+                return valor;
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
+                Params = "";
+                return valor;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion DataRequest del BDE.
+        /// </summary>
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            // Transformamos el Objeto Data en un Object[].
+            object[] p_Data;
+            // Si es DBNull asignamos un Object[] vacio.
+            if (!(Data is System.DBNull))
+                p_Data = (object[])Data;
+            else
+            {
+                // DBNull is sent as a one-element array holding an empty string, not as an empty
+                // array.
+                p_Data = new object[1];
+                p_Data[0] = ""; 
+            }
+
+            try
+            {
+                return com.AS_DataRequest(ProviderName, p_Data);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                // Only a communication failure is retried here. A timeout is reported with the
+                // fixed inactivity message.
+                InicializaServer();
+                return com.AS_DataRequest(ProviderName, p_Data);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion GetProviderNames del BDE.
+        /// </summary>
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion GetParams del BDE.
+        /// </summary>
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion RowRequest del BDE.
+        /// </summary>
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+
+        /// <summary>
+        /// Codigo que ejecuta la operacion Execute del BDE.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                // This call is never retried. It may change server data, and a repeat could apply
+                // it twice.
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Returns the server's login code. A transport failure or timeout returns 0 with the error
+        /// text instead of throwing. InicializaServer treats only 1 as a failed login.
+        /// </summary>
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The input is stored before the call, so a failed or rejected login still
+                // replaces the data that reconnects use.
+                g_data_in = p_data_in;
+
+                // Throws InvalidCastException when the input is not an object array. That
+                // exception is caught below and rethrown as a COMException.
+                object[] parametros = (object[])p_data_in;
+                object[] data;
+                int valorRetorno = com.ProgramLogin(parametros, out data, out p_txtError);
+                p_data_out = data;
+                return valorRetorno;
+            }
+            catch(FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                // In these branches the output is the number 0, not an array.
+                p_data_out = 0;
+                p_txtError = e.Message;
+                return 0;
+            }
+            catch (TimeoutException t)
+            {
+                p_data_out = 0;
+                p_txtError = t.Message;
+                return 0;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.Message);
+            }
+        }
+
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] p_pDataIN;
+            // Any other value that is not an object array throws InvalidCastException before the
+            // try block and reaches the caller unwrapped.
+            if (pDataIN is System.DBNull)
+            {
+                // Se transforma el valor DBNull en un arreglo de objetos con valor vacio....
+                p_pDataIN = new object[1];
+                p_pDataIN[0] = "";
+            }
+            else
+                p_pDataIN = (object[])pDataIN;
+            try
+            {
+                object[] data;
+                int valorRetorno = com.Generic(p_pDataIN, out data);
+                pDataOUT = data;
+                return valorRetorno;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                // The call is not retried because this method is not sure to be safe to repeat.
+                // The caller gets the type name followed by the inactivity message.
+                throw new COMException(e.GetType().FullName + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Retorna la fecha del servidor.
+        /// </summary>
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return (com.BuscarFechaServidor());
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                // The two spaces separate the type name from the message. Unlike the AS_ methods,
+                // this method and those after it use this separator.
+                throw new COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Modifica las Salidas del programa.
+        /// </summary>
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] pArrPrograma1 = (object[])pArrPrograma;
+                object[] pDataOUT1;
+                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
+                pDataOUT = pDataOUT1;
+
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] p_pDataIN = (object[])pDataIN;
+                int valorRetorno = com.GenerarRMT(p_pDataIN);
+                return valorRetorno;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] p_pDataIN = (object[])pDataIN;
+                com.AsignaEmpresa(p_pDataIN);
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException t)
+            {
+                throw new COMException(t.GetType().FullName + "  " + Message);
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Retries once after a connection loss or timeout, so a statement that reached the server
+        /// before the failure can run twice.
+        /// </summary>
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            object[] p_pDataIN;
+            object[] p_pDataOUT;
+            int p_valorRetorno;
+            object[] p_pDataIN2;
+            object[] p_pDataOUT2;
+            int p_valorRetorno2;
+            object[] p_pDataIN3;
+            object[] p_pDataOUT3;
+            int p_valorRetorno3;
+            try
+            {
+                p_pDataIN = (object[])pDataIN;
+                p_valorRetorno = com.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
+                pDataOUT = p_pDataOUT;
+                return p_valorRetorno;
+            }
+            catch (FaultException e)
+            {
+                throw new COMException(e.Message);
+            }
+            catch (CommunicationException)
+            {
+                InicializaServer();
+                // The input is cast again from the original argument. A cast failure at this point
+                // leaves the method unwrapped, because it is thrown inside a catch block.
+                p_pDataIN2 = (object[])pDataIN;
+                p_valorRetorno2 = com.EjecutarSQL(p_pDataIN2, out p_pDataOUT2, out pStError);
+                pDataOUT = p_pDataOUT2;
+                return p_valorRetorno2;
+
+            }
+            catch (TimeoutException)
+            {
+                InicializaServer();
+                p_pDataIN3 = (object[])pDataIN;
+                p_valorRetorno3 = com.EjecutarSQL(p_pDataIN3, out p_pDataOUT3, out pStError);
+                pDataOUT = p_pDataOUT3;
+                return p_valorRetorno3;
+            }
+            catch (Exception e)
+            {
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
+            }
+
+        }
+
+        /// <summary>
+        /// A faulted channel has to be aborted, because Close on a faulted WCF channel throws. Only
+        /// the current channel is released. Channels replaced by earlier Set_Appserver calls are
+        /// not released here.
+        /// </summary>
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                IClientChannel channel = (IClientChannel)com;
+                if (channel.State == CommunicationState.Faulted)
+                {
+                    channel.Abort();  
+                }
+                else
+                {  
+                    channel.Close();  
+                }
+            }
+        }
+    }
+}

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using System.Threading;
 using DataAccess.ServiceReference;
 using KactusDiscovery;
@@ -168,6 +169,8 @@ namespace AppServer
             var endpoint = host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + port + "/KNmRcpauWCF");
             KnownTypesSerializerBehavior.Apply(endpoint);
+            // Mono serves only 10 sessions at once by default; .NET Framework 4.x allows 100 per processor.
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 100 });
             host.Open();
             return host;
         }

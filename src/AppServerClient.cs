@@ -97,26 +97,18 @@ namespace DataAccess
                 // Server-side faults are passed on with their message only and are never retried.
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
-                // The retry runs inside the catch block. If the reconnect or the second call
-                // fails, that exception leaves the method as it is, without being wrapped in a
-                // COMException.
+                // The server may have applied the delta before the failure, so it is not sent
+                // again: the channel is rebuilt and the caller gets the inactivity message. If the
+                // reconnect fails, that exception leaves the method unwrapped.
                 InicializaServer();
-                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (valor == null)
-                    return DBNull.Value;
-                else
-                    return valor;
+                throw new COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
                 InicializaServer();
-                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (valor == null)
-                    return DBNull.Value;
-                else
-                    return valor;
+                throw new COMException(t.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -570,20 +562,15 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Retries once after a connection loss or timeout, so a statement that reached the server
-        /// before the failure can run twice.
+        /// After a connection loss or timeout the channel is rebuilt, but the statement is not run
+        /// again, as it may have reached the server before the failure: the caller gets the
+        /// inactivity message.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             object[] p_pDataIN;
             object[] p_pDataOUT;
             int p_valorRetorno;
-            object[] p_pDataIN2;
-            object[] p_pDataOUT2;
-            int p_valorRetorno2;
-            object[] p_pDataIN3;
-            object[] p_pDataOUT3;
-            int p_valorRetorno3;
             try
             {
                 p_pDataIN = (object[])pDataIN;
@@ -595,24 +582,15 @@ namespace DataAccess
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
                 InicializaServer();
-                // The input is cast again from the original argument. A cast failure at this point
-                // leaves the method unwrapped, because it is thrown inside a catch block.
-                p_pDataIN2 = (object[])pDataIN;
-                p_valorRetorno2 = com.EjecutarSQL(p_pDataIN2, out p_pDataOUT2, out pStError);
-                pDataOUT = p_pDataOUT2;
-                return p_valorRetorno2;
-
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
                 InicializaServer();
-                p_pDataIN3 = (object[])pDataIN;
-                p_valorRetorno3 = com.EjecutarSQL(p_pDataIN3, out p_pDataOUT3, out pStError);
-                pDataOUT = p_pDataOUT3;
-                return p_valorRetorno3;
+                throw new COMException(t.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -216,6 +216,8 @@ namespace DataAccess.Tests
             var execute = Connect();
             var generic = Connect();
             var date = Connect();
+            var apply = Connect();
+            var sql = Connect();
             int loginCount;
             var retried = Connect(out loginCount);
             ApplyRows(retried, "Reconexion", "fila");
@@ -235,6 +237,14 @@ namespace DataAccess.Tests
                 Assert.Throws<COMException>(() => generic.Generic(new object[] { 1 }, out output)).Message);
             Assert.Equal("System.TimeoutException  " + Inactivity,
                 Assert.Throws<COMException>(() => date.BuscarFechaServidor()).Message);
+
+            // Calls that change data reconnect but are not sent again: the server may have run them.
+            Assert.Equal("System.TimeoutException" + Inactivity,
+                Assert.Throws<COMException>(() => ApplyRows(apply, "Reconexion", "otra")).Message);
+            Assert.Equal("System.TimeoutException  " + Inactivity,
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "UPDATE" }, out output, out error)).Message);
+            ApplyRows(apply, "Reconexion", "otra");
+            Assert.Equal(new object[] { "fila", "otra" }, retried.AS_GetRecords("Reconexion", -1, out recsOut, 0, null, ref parameters, ref ownerData));
         }
     }
 }

@@ -64,7 +64,9 @@ namespace DataAccess
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel without closing the previous one.
+            // The channel being replaced is aborted, as it is often faulted and Close would throw.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(valueA, valueB)).Channel;
 
         }
@@ -601,8 +603,7 @@ namespace DataAccess
 
         /// <summary>
         /// A faulted channel has to be aborted, because Close on a faulted WCF channel throws. Only
-        /// the current channel is released. Channels replaced by earlier Set_Appserver calls are
-        /// not released here.
+        /// the current channel is released here. Set_Appserver aborts each channel it replaces.
         /// </summary>
         public void Dispose()
         {

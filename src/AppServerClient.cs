@@ -36,8 +36,8 @@ namespace DataAccess
         /// Kept from the last Set_Appserver call so that a reconnect opens a channel with the same
         /// settings.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public AppServerClient()
         {
@@ -52,22 +52,22 @@ namespace DataAccess
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // The channel being replaced is aborted, as it is often faulted and Close would throw.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(valueA, valueB)).Channel;
+            com = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(host, port)).Channel;
 
         }
 

@@ -8,17 +8,17 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a session channel to the application server at net.tcp://{valueA}:{valueB}/KNmRcpauWCF,
-    /// where valueA is the server's host name or address and valueB its TCP port.
+    /// Opens a session channel to the application server at net.tcp://{host}:{port}/KNmRcpauWCF,
+    /// where host is the server's host name or address and port its TCP port.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmRcpauWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmRcpauWCF"));
             KnownTypesSerializerBehavior.Apply(factory.Endpoint);
             Channel = factory.CreateChannel();
         }

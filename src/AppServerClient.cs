@@ -18,7 +18,7 @@ namespace DataAccess
         /// Channel proxy to the remote server. It stays null until Set_Appserver runs, so any
         /// server call made before that fails and reaches the catch-all branch as a COMException.
         /// </summary>
-        private IAppServerService com = null;
+        private IAppServerService service = null;
         /// <summary>
         /// Text sent to COM callers in place of the transport message when a timeout, and in some
         /// methods a communication failure, is not retried.
@@ -65,9 +65,9 @@ namespace DataAccess
             g_port = port;
 
             // The channel being replaced is aborted, as it is often faulted and Close would throw.
-            if (com != null)
-                ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(host, port)).Channel;
+            if (service != null)
+                ((IClientChannel)service).Abort();
+            service = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(host, port)).Channel;
 
         }
 
@@ -88,7 +88,7 @@ namespace DataAccess
             try
             {
                 // Delta llega como Object de COM, se manda como Object[] obtenido de CDS
-                valor = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                valor = service.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (valor == null)
                     return DBNull.Value;
                 else
@@ -150,7 +150,7 @@ namespace DataAccess
 
             try
             {
-                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                valor = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
                 // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
                 Params = "";
                 return valor;
@@ -162,7 +162,7 @@ namespace DataAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                valor = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
                 // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
                 Params = "";
                 return valor;
@@ -170,7 +170,7 @@ namespace DataAccess
             catch (TimeoutException)
             {
                 InicializaServer();
-                valor = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
+                valor = service.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref p_Params, ref OwnerData);
                 // Establecemos Params como vacio ya que segun documentacion Midas, Params es EN.
                 Params = "";
                 return valor;
@@ -202,7 +202,7 @@ namespace DataAccess
 
             try
             {
-                return com.AS_DataRequest(ProviderName, p_Data);
+                return service.AS_DataRequest(ProviderName, p_Data);
             }
             catch (FaultException e)
             {
@@ -213,7 +213,7 @@ namespace DataAccess
                 // Only a communication failure is retried here. A timeout is reported with the
                 // fixed inactivity message.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, p_Data);
+                return service.AS_DataRequest(ProviderName, p_Data);
             }
             catch (TimeoutException t)
             {
@@ -233,7 +233,7 @@ namespace DataAccess
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -242,7 +242,7 @@ namespace DataAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames();
+                return service.AS_GetProviderNames();
             }
             catch (TimeoutException t)
             {
@@ -262,7 +262,7 @@ namespace DataAccess
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -271,7 +271,7 @@ namespace DataAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return service.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException t)
             {
@@ -291,7 +291,7 @@ namespace DataAccess
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -300,7 +300,7 @@ namespace DataAccess
             catch (CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return service.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException t)
             {
@@ -322,7 +322,7 @@ namespace DataAccess
             {
                 // This call is never retried. It may change server data, and a repeat could apply
                 // it twice.
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                service.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -360,7 +360,7 @@ namespace DataAccess
                 // exception is caught below and rethrown as a COMException.
                 object[] parametros = (object[])p_data_in;
                 object[] data;
-                int valorRetorno = com.ProgramLogin(parametros, out data, out p_txtError);
+                int valorRetorno = service.ProgramLogin(parametros, out data, out p_txtError);
                 p_data_out = data;
                 return valorRetorno;
             }
@@ -404,7 +404,7 @@ namespace DataAccess
             try
             {
                 object[] data;
-                int valorRetorno = com.Generic(p_pDataIN, out data);
+                int valorRetorno = service.Generic(p_pDataIN, out data);
                 pDataOUT = data;
                 return valorRetorno;
             }
@@ -435,7 +435,7 @@ namespace DataAccess
         {
             try
             {
-                return (com.BuscarFechaServidor());
+                return (service.BuscarFechaServidor());
             }
             catch (FaultException e)
             {
@@ -464,7 +464,7 @@ namespace DataAccess
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                service.ActualizarSalidas(pStCodProg);
             }
             catch (FaultException e)
             {
@@ -490,7 +490,7 @@ namespace DataAccess
             {
                 object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT1;
-                com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
+                service.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
                 pDataOUT = pDataOUT1;
 
             }
@@ -517,7 +517,7 @@ namespace DataAccess
             try
             {
                 object[] p_pDataIN = (object[])pDataIN;
-                int valorRetorno = com.GenerarRMT(p_pDataIN);
+                int valorRetorno = service.GenerarRMT(p_pDataIN);
                 return valorRetorno;
             }
             catch (FaultException e)
@@ -543,7 +543,7 @@ namespace DataAccess
             try
             {
                 object[] p_pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(p_pDataIN);
+                service.AsignaEmpresa(p_pDataIN);
             }
             catch (FaultException e)
             {
@@ -576,7 +576,7 @@ namespace DataAccess
             try
             {
                 p_pDataIN = (object[])pDataIN;
-                p_valorRetorno = com.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
+                p_valorRetorno = service.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
                 pDataOUT = p_pDataOUT;
                 return p_valorRetorno;
             }
@@ -607,9 +607,9 @@ namespace DataAccess
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (service != null)
             {
-                IClientChannel channel = (IClientChannel)com;
+                IClientChannel channel = (IClientChannel)service;
                 if (channel.State == CommunicationState.Faulted)
                 {
                     channel.Abort();  

@@ -67,7 +67,7 @@ namespace DataAccess
             // The channel being replaced is aborted, as it is often faulted and Close would throw.
             if (service != null)
                 ((IClientChannel)service).Abort();
-            service = (new ServiceWrapper<DataAccess.ServiceReference.IAppServerService>(host, port)).Channel;
+            service = new ServiceWrapper<IAppServerService>(host, port).Channel;
 
         }
 
@@ -136,10 +136,9 @@ namespace DataAccess
                 Params = "";
             // En el caso que el Params no sea un arreglo de objetos, lo metemos como Object[]
             object[] p_Params;
-            // A DBNull was already replaced by "" above, so the DBNull test is always true at this
-            // point. Any value that is not an array is wrapped as a single element, for example 5
-            // is sent as {5}.
-            if (Params is Object[] && !(Params is System.DBNull))
+            // Any value that is not an array is wrapped as a single element, for example 5 is sent
+            // as {5}.
+            if (Params is Object[])
                 p_Params = (object[])Params;
             else
             {
@@ -358,9 +357,8 @@ namespace DataAccess
 
                 // Throws InvalidCastException when the input is not an object array. That
                 // exception is caught below and rethrown as a COMException.
-                object[] parametros = (object[])p_data_in;
                 object[] data;
-                int valorRetorno = service.ProgramLogin(parametros, out data, out p_txtError);
+                int valorRetorno = service.ProgramLogin((object[])p_data_in, out data, out p_txtError);
                 p_data_out = data;
                 return valorRetorno;
             }
@@ -435,7 +433,7 @@ namespace DataAccess
         {
             try
             {
-                return (service.BuscarFechaServidor());
+                return service.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -488,10 +486,9 @@ namespace DataAccess
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
-                object[] pDataOUT1;
-                service.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT1);
-                pDataOUT = pDataOUT1;
+                object[] data;
+                service.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out data);
+                pDataOUT = data;
 
             }
             catch (FaultException e)
@@ -516,9 +513,7 @@ namespace DataAccess
         {
             try
             {
-                object[] p_pDataIN = (object[])pDataIN;
-                int valorRetorno = service.GenerarRMT(p_pDataIN);
-                return valorRetorno;
+                return service.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -542,8 +537,7 @@ namespace DataAccess
         {
             try
             {
-                object[] p_pDataIN = (object[])pDataIN;
-                service.AsignaEmpresa(p_pDataIN);
+                service.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -570,13 +564,11 @@ namespace DataAccess
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] p_pDataIN;
             object[] p_pDataOUT;
             int p_valorRetorno;
             try
             {
-                p_pDataIN = (object[])pDataIN;
-                p_valorRetorno = service.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
+                p_valorRetorno = service.EjecutarSQL((object[])pDataIN, out p_pDataOUT, out pStError);
                 pDataOUT = p_pDataOUT;
                 return p_valorRetorno;
             }
